@@ -63,7 +63,7 @@ internal class MainForm : Form
             var tab = new TopTab
             {
                 Key = key, Glyph = glyph,
-                Margin = new Padding(0, 0, LogicalToDeviceUnits(10), 0),
+                Margin = new Padding(0, 0, this.LogicalToDeviceUnits(10), 0),
             };
             tab.Click += (_, _) => Navigate(tab.Key);
             tabStrip.Controls.Add(tab);
@@ -102,9 +102,9 @@ internal class MainForm : Form
         if (key is "home" or "explore" or "settings" or "about") Choose(key);
         if (key == "explore")
         {
-            var browser = new ExploreView();
-            browser.RecipePreviewRequested += (_, recipe) => PreviewRecipe(recipe);
-            browser.RecipeForkRequested += (_, recipe) => ForkRecipe(recipe);
+            var browser = new RecipeView();
+            browser.PreviewRequested += (_, recipe) => PreviewRecipe(recipe);
+            browser.ForkRequested += (_, recipe) => ForkRecipe(recipe);
             browser.BusyChanged += CatalogueBusy;
             _host.Show(browser);
         }
@@ -292,7 +292,7 @@ internal class MainForm : Form
         if (_host.Current is SettingsView settings) settings.Save();
         // Settings and the catalogue can change what a check finds, so
         // leaving them drops the last check and its counts.
-        if (_host.Current is SettingsView or ExploreView) { _findings = null; _apps = null; _counts.Clear(); }
+        if (_host.Current is SettingsView or RecipeView) { _findings = null; _apps = null; _counts.Clear(); }
     }
 
     // A catalogue refresh holds the window the same way a scan does.
@@ -936,7 +936,7 @@ internal class MainForm : Form
             var inventory = _apps?.Apps ?? new List<InstalledApp>();
             var recipe = Recipe.Capture(_findings, inventory);
             recipe.Name = Loc.Get("Recipe_DefaultName");
-            using (var dialog = new RecipeDialog(recipe, recipe.Review(_findings, inventory), writing: true))
+            using (var dialog = new RecipeDialog(recipe, recipe.Review(_findings, inventory), saving: true))
             {
                 if (Shade.ShowDialog(this, dialog) != DialogResult.OK) return;
                 // The name typed in the dialog replaces the default name before the recipe is
@@ -988,7 +988,7 @@ internal class MainForm : Form
             // A non-empty Error means the app scan had trouble. It is shown as a problem in the
             // plan rather than stopping the preview.
             if (apps.Error.Length > 0) plan.Problems.Add(Loc.Get("Apps_ScanFailed") + ": " + apps.Error);
-            using (var dialog = new RecipeDialog(recipe, plan, writing: false))
+            using (var dialog = new RecipeDialog(recipe, plan, saving: false))
             {
                 if (Shade.ShowDialog(this, dialog) != DialogResult.OK) return;
                 // The plan ticks what the recipe asks for in the fresh check,

@@ -256,7 +256,7 @@ sealed class RecipePlan
 
     public List<Finding> Findings { get; } = [];
     public List<InstalledApp> Apps { get; } = [];
-    public List<(string Text, string Status, List<string> Touches)> Lines { get; } = [];
+    public List<(string Name, string Message, List<string> Keys)> Lines { get; } = [];
     public List<string> Problems { get; } = [];
     public bool CanSelect { get; set; } = true;
 }

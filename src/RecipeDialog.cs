@@ -99,7 +99,7 @@ sealed class RecipeDialog : Form
         markAllButton.Text = Loc.Get("Menu_MarkAll");
         clearAllButton.Text = Loc.Get("Menu_UnmarkAll");
         // Rows are the font height plus 10 logical units, but never shorter than 30 logical units.
-        forkTree.ItemHeight = Math.Max(forkTree.Font.Height + LogicalToDeviceUnits(10), LogicalToDeviceUnits(30));
+        forkTree.ItemHeight = Math.Max(forkTree.Font.Height + this.LogicalToDeviceUnits(10), this.LogicalToDeviceUnits(30));
         foreach (var change in _fork.Changes)
             forkTree.Nodes.Add(new TreeNode(Loc.Get(change.Reset ? "Recipe_Reset" : "Recipe_Apply") + ": " + Loc.Tweak("Name", change.Name, change.Name)) { Tag = change, Checked = true });
         foreach (var app in _fork.Apps)
@@ -156,7 +156,7 @@ sealed class RecipeDialog : Form
             previewBox.SelectionColor = ink;
             previewBox.SelectionFont = font;
             // Each step indents 16 logical units: step 1 for line names, step 2 for their keys.
-            previewBox.SelectionIndent = LogicalToDeviceUnits(step * 16);
+            previewBox.SelectionIndent = this.LogicalToDeviceUnits(step * 16);
             previewBox.AppendText(text + Environment.NewLine);
         }
 

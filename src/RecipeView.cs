@@ -24,6 +24,8 @@ class RecipeView : UserControl, ITranslated, ISearchablePage
 
     public event EventHandler<Recipe>? PreviewRequested;
     public event EventHandler<Recipe>? ForkRequested;
+    /// <summary>True while the index loads, so the window holds still; false once it is done.</summary>
+    public event EventHandler<bool>? BusyChanged;
 
     /// <summary>
     /// Loading is tied to Load, so nothing is fetched until the control is first shown; the early
@@ -87,6 +89,7 @@ class RecipeView : UserControl, ITranslated, ISearchablePage
         if (_working || _loaded && !reload)
             return;
         _working = true;
+        BusyChanged?.Invoke(this, true);
         shelf.Enabled = false;
         statusLabel.Text = Loc.Get("Community_Loading");
         try
@@ -103,7 +106,7 @@ class RecipeView : UserControl, ITranslated, ISearchablePage
             {
                 var card = new TweakCard(item.File, '\uE8FD', item.Name, item.Description)
                 {
-                    Width = LogicalToDeviceUnits(360),
+                    Width = this.LogicalToDeviceUnits(360),
                     Tag = item,
                     Total = item.Author,
                     Action = Loc.Get("Community_Preview")
@@ -125,6 +128,7 @@ class RecipeView : UserControl, ITranslated, ISearchablePage
         {
             _working = false;
             if (!IsDisposed) shelf.Enabled = true;
+            BusyChanged?.Invoke(this, false);
         }
     }
 

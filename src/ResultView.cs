@@ -116,12 +116,6 @@ internal class ResultView : UserControl, ITranslated, ISearchablePage
         RefreshLanguage();
     }
 
-    protected override void OnDpiChangedAfterParent(EventArgs e)
-    {
-        base.OnDpiChangedAfterParent(e);
-        UpdateDpiMetrics();
-    }
-
     public string SummaryText { get; private set; } = Loc.Get("Result_Hint");
 
     public string DetailText { get; private set; } =
@@ -188,8 +182,8 @@ internal class ResultView : UserControl, ITranslated, ISearchablePage
         int textHeight = TextRenderer.MeasureText("Ag", tree.Font).Height;
         // At 100% scaling LogicalToDeviceUnits(38) is 38; if "Ag" measures 19 pixels, row height
         // is max(38, 29) = 38 and indent is max(20, 21) = 21.
-        tree.ItemHeight = Math.Max(LogicalToDeviceUnits(38), textHeight + LogicalToDeviceUnits(10));
-        tree.Indent = Math.Max(LogicalToDeviceUnits(20), textHeight + LogicalToDeviceUnits(2));
+        tree.ItemHeight = Math.Max(this.LogicalToDeviceUnits(38), textHeight + this.LogicalToDeviceUnits(10));
+        tree.Indent = Math.Max(this.LogicalToDeviceUnits(20), textHeight + this.LogicalToDeviceUnits(2));
     }
 
     // Which part of the results this screen is showing, what's typed into search, and which
@@ -318,7 +312,7 @@ internal class ResultView : UserControl, ITranslated, ISearchablePage
     }
 
     /// <summary>
-    /// A Safe app shows name and type only, since empty parts are dropped; other ratings add
+    /// A Personal app shows name and type only, since empty parts are dropped; other ratings add
     /// "Apps_Summary" plus the rating, and removed apps show the removed label instead.
     /// </summary>
     private static string Label(object row) => row switch
@@ -329,7 +323,7 @@ internal class ResultView : UserControl, ITranslated, ISearchablePage
             a.Name,
             Loc.Get(a.IsProgram ? "Apps_Win32" : "Apps_Store"),
             a.Removed ? Loc.Get("Apps_SummaryRemoved")
-                : a.Safety == AppSafety.Safe ? "" : Loc.Get("Apps_Summary" + a.Safety),
+                : a.Safety == AppSafety.Personal ? "" : Loc.Get("Apps_Summary" + a.Safety),
         }.Where(part => part.Length > 0)),
         _ => "",
     };
@@ -370,11 +364,11 @@ internal class ResultView : UserControl, ITranslated, ISearchablePage
     private static List<object> Sorted(IEnumerable<Finding> findings) =>
         findings.OrderBy(f => f.Done).ThenBy(f => f.Tweak.Title, StringComparer.CurrentCulture).Cast<object>().ToList();
     /// <summary>
-    /// Removed apps sort last; among the rest Candidate comes first (0), Safe second (1), any other
+    /// Removed apps sort last; among the rest Candidate comes first (0), Personal second (1), any other
     /// rating after (2).
     /// </summary>
     private static List<object> Sorted(IEnumerable<InstalledApp> apps) =>
-        apps.OrderBy(a => a.Removed).ThenBy(a => a.Safety == AppSafety.Candidate ? 0 : a.Safety == AppSafety.Safe ? 1 : 2)
+        apps.OrderBy(a => a.Removed).ThenBy(a => a.Safety == AppSafety.Candidate ? 0 : a.Safety == AppSafety.Personal ? 1 : 2)
             .ThenBy(a => a.Name, StringComparer.CurrentCulture).Cast<object>().ToList();
 
     /// <summary>

@@ -192,7 +192,6 @@ internal partial class SettingsView
         // 
         aiEnabled.Anchor = AnchorStyles.Left;
         aiEnabled.AutoSize = true;
-        aiEnabled.Appearance = Appearance.ToggleSwitch;
         aiPanel.SetColumnSpan(aiEnabled, 2);
         aiEnabled.Font = new Font("Segoe UI Variable Text", 10f);
         aiEnabled.Location = new Point(3, 3);
@@ -443,7 +442,6 @@ internal partial class SettingsView
         // darkMode
         // 
         darkMode.AutoSize = true;
-        darkMode.Appearance = Appearance.ToggleSwitch;
         darkMode.Dock = DockStyle.Top;
         darkMode.Name = "darkMode";
         darkMode.Padding = new Padding(0, 8, 0, 4);
