@@ -13,9 +13,11 @@ if [ -n "$missing" ]; then
 fi
 
 if [ -z "${DISPLAY:-}" ]; then
-  Xvfb :99 -screen 0 1280x900x24 -nolisten tcp >/dev/null 2>&1 &
+  display=99
+  while [ -e "/tmp/.X$display-lock" ]; do display=$((display + 1)); done
+  Xvfb ":$display" -screen 0 1280x900x24 -nolisten tcp >/dev/null 2>&1 &
   trap 'kill $! 2>/dev/null || true' EXIT
-  export DISPLAY=:99
+  export DISPLAY=":$display"
   sleep 1
 fi
 export PATH="$PWD/stubs:$PATH" MONO_IOMAP=all

@@ -32,8 +32,9 @@ internal class HomeView : UserControl, ISearchablePage, ITranslated
     public void ShowCounts(Dictionary<string, int> counts)
     {
         _counts = counts;
+        // A category with nothing open has no entry of its own once a check has run.
         foreach (TweakCard card in _shelf.Controls)
-            card.Total = counts.TryGetValue(card.Key, out var count) ? count.ToString() : "";
+            card.Total = counts.Count == 0 ? "" : counts.TryGetValue(card.Key, out var count) ? count.ToString() : "0";
     }
 
     public void RefreshLanguage()

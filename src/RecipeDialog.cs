@@ -136,8 +136,10 @@ sealed class RecipeDialog : Form
 
     void Fill(RecipePlan plan)
     {
-        using var heading = new Font(previewBox.Font.FontFamily, previewBox.Font.Size + 1, FontStyle.Bold);
-        using var keys = new Font("Consolas", previewBox.Font.Size - 1.5f);
+        // The box keeps drawing with these fonts, so they live as long as the dialog.
+        var heading = new Font(previewBox.Font.FontFamily, previewBox.Font.Size + 1, FontStyle.Bold);
+        var keys = new Font("Consolas", previewBox.Font.Size - 1.5f);
+        Disposed += (_, _) => { heading.Dispose(); keys.Dispose(); };
         previewBox.Clear();
         foreach (var problem in plan.Problems) Append(problem, Theme.Warn, heading);
         Section(true, "Recipe_PendingCount", Theme.Text);
