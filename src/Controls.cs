@@ -13,7 +13,8 @@ internal static class Theme
     public static readonly Color Link = Dark ? Color.FromArgb(96, 205, 255) : Color.FromArgb(0, 95, 184);
     public static readonly Color Accent = Dark ? Color.FromArgb(76, 194, 255) : Color.FromArgb(0, 103, 192);
     public static readonly Color Warn = Dark ? Color.FromArgb(252, 185, 0) : Color.FromArgb(157, 93, 0);
-    public static readonly Color Text = Dark ? Color.FromArgb(230, 230, 230) : Color.FromArgb(26, 26, 26);
+    // The pages keep the system's light surfaces, so body text stays dark in both modes.
+    public static readonly Color Text = SystemColors.WindowText;
     public static readonly Color Faint = Dark ? Color.FromArgb(160, 160, 160) : Color.FromArgb(110, 110, 110);
 }
 
