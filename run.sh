@@ -28,8 +28,10 @@ case "${1:-}" in
   start)
     dotnet build src -nologo -v q
     # The stand-in package store starts from the sample list; uninstalls change the copy only.
-    export APPX_PACKAGES="${APPX_PACKAGES:-$HOME/.appx-packages.json}"
-    [ -e "$APPX_PACKAGES" ] || cp stubs/packages.json "$APPX_PACKAGES"
+    if [ -z "${APPX_PACKAGES:-}" ]; then
+      export APPX_PACKAGES="$HOME/.appx-packages.json"
+      [ -e "$APPX_PACKAGES" ] || cp stubs/packages.json "$APPX_PACKAGES"
+    fi
     mono src/bin/Debug/net48/Bloatynosy.exe ;;
   *)
     echo "usage: ./run.sh test|start" >&2; exit 2 ;;
