@@ -1,11 +1,12 @@
 // Drives the windows as a person would: the main window's tabs and pages, the results page's
-// ticking rules and row actions, the explore page's loading, and the report page.
+// ticking rules and row actions, the details window, forking a recipe, the explore page's
+// loading, and the report page.
 using System.Reflection;
 using Newtonsoft.Json;
 
 namespace Bloatynosy.Tests;
 
-public sealed class UiTests : IDisposable
+public sealed class UiTests(AiServerFixture ai) : IDisposable, IClassFixture<AiServerFixture>
 {
     private readonly Sandbox _box = new();
 
@@ -115,6 +116,49 @@ public sealed class UiTests : IDisposable
         tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(node => node.Tag == row);
         Call(view, "Restore");
         Assert.DoesNotContain("Row tweak", AppSettings.Current.Ignored);
+    }
+
+    [Fact]
+    public void DetailsFollowTheRowAndDropAnAnswerLeftPending()
+    {
+        var settings = AppSettings.Current;
+        (settings.AiProvider, settings.Endpoint, settings.Model, settings.AiEnabled) = ("OpenAI-compatible", ai.Endpoint, "tiny", true);
+        settings.ApiKeys["OpenAI-compatible"] = AiServerFixture.ApiKey;
+        Finding first = Finding("First"), second = Finding("Second");
+        first.Tweak.Entries.Add(new Entry { Path = Sandbox.Key, ValueName = "One" });
+        second.Tweak.Entries.Add(new Entry { Path = Sandbox.Key, ValueName = "Two" });
+        using var window = new DetailWindow();
+        var answer = All<RichTextBox>(window).Single(box => box.Name == "answerBox");
+        var explain = All<AppButton>(window).Single(button => button.Text == Loc.Get("Explain_Action"));
+
+        window.ShowEntry(first, "first");
+        window.Ask();
+        window.ShowEntry(second, "second");
+        var until = DateTime.Now.AddSeconds(2);
+        while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(20); }
+        Assert.Equal(Loc.Get("Explain_Hint"), answer.Text);
+
+        window.Ask();
+        Pump(() => answer.Text.Contains(@"\Two"));
+        settings.AiEnabled = false;
+        window.ShowEntry(first, "first");
+        Assert.False(explain.Enabled);
+    }
+
+    [Fact]
+    public void ForkSavesTheTickedEntriesUnderANewName()
+    {
+        var shared = new Recipe { Name = "Shared", Changes = [new RecipeChange { Name = "A" }, new RecipeChange { Name = "B", Reset = true }], Apps = ["news_1"] };
+        using var dialog = new RecipeDialog(shared);
+        All<TreeView>(dialog).Single().Nodes[1].Checked = false;
+
+        var fork = dialog.CreateFork();
+        fork.Save();
+
+        Assert.Equal((Loc.Format("Recipe_ForkName", "Shared"), "Shared"), (fork.Name, fork.ForkedFrom));
+        var saved = Assert.Single(Recipe.Saved()).Recipe!;
+        Assert.Equal((fork.Name, "A", "news_1"), (saved.Name, Assert.Single(saved.Changes).Name, Assert.Single(saved.Apps)));
+        Assert.Equal(2, shared.Changes.Count);
     }
 
     [Fact]
