@@ -105,8 +105,8 @@ internal class TopTab : Label
     {
         base.OnPaint(e);
         if (!_chosen) return;
-        using var pen = new SolidBrush(Theme.Accent);
-        e.Graphics.FillRectangle(pen, 0, Height - 3, Width, 3);
+        using var brush = new SolidBrush(Theme.Accent);
+        e.Graphics.FillRectangle(brush, 0, Height - 3, Width, 3);
     }
 }
 
