@@ -17,8 +17,11 @@ internal static class AppInfo
 
     private const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
 
-    /// <summary>Windows 11 still calls itself 10 in places; its builds start at 22000.</summary>
-    public static bool IsEleven => Build() >= 22000;
+    /// <summary>
+    /// Windows 11 still calls itself 10 in places; its builds start at 22000. Read once, since every
+    /// tweak of every check asks.
+    /// </summary>
+    public static bool IsEleven { get; } = Build() >= 22000;
 
     /// <summary>One line for the About page, such as "Windows 11 Pro 23H2 (build 22631)".</summary>
     public static string Windows
