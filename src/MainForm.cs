@@ -359,12 +359,15 @@ internal class MainForm : Form
 
     protected override void OnFormClosed(FormClosedEventArgs e)
     {
-        // The window keeps its place and size for the next launch.
+        // The window keeps its place and size for the next launch; a maximized or minimized
+        // window keeps those it had in the normal state.
         var saved = AppSettings.Current;
-        saved.WindowX = Location.X;
-        saved.WindowY = Location.Y;
-        saved.WindowWidth = ClientSize.Width;
-        saved.WindowHeight = ClientSize.Height;
+        var bounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
+        var client = WindowState == FormWindowState.Normal ? ClientSize : bounds.Size - SizeFromClientSize(Size.Empty);
+        saved.WindowX = bounds.X;
+        saved.WindowY = bounds.Y;
+        saved.WindowWidth = client.Width;
+        saved.WindowHeight = client.Height;
         saved.Save();
         base.OnFormClosed(e);
     }
