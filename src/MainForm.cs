@@ -362,8 +362,9 @@ internal class MainForm : Form
         // The window keeps its place and size for the next launch; a maximized or minimized
         // window keeps those it had in the normal state.
         var saved = AppSettings.Current;
-        var bounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
-        var client = WindowState == FormWindowState.Normal ? ClientSize : bounds.Size - SizeFromClientSize(Size.Empty);
+        var normal = WindowState == FormWindowState.Normal;
+        var bounds = normal ? Bounds : RestoreBounds;
+        var client = normal ? ClientSize : bounds.Size - SizeFromClientSize(Size.Empty);
         saved.WindowX = bounds.X;
         saved.WindowY = bounds.Y;
         saved.WindowWidth = client.Width;
