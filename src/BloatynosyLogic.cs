@@ -130,16 +130,16 @@ internal static class TweakDatabase
             // stops at the first gap, so ValueName3 is never read when ValueName2 is absent.
             string suffix = n == 1 ? "" : n.ToString();
             // This is null on the first pass, so the first slot needs its own Path.
-            Entry? legacy = tweak.Entries.FirstOrDefault();
+            Entry? first = tweak.Entries.FirstOrDefault();
             string valueName = Text("ValueName" + suffix);
-            string path = Text("Path" + suffix, legacy?.Path ?? "");
+            string path = Text("Path" + suffix, first?.Path ?? "");
             if (valueName.Length == 0 || path.Length == 0)
                 break;
             tweak.Entries.Add(new Entry
             {
                 Path          = path,
                 ValueName     = valueName,
-                ValueType     = Text("ValueType" + suffix, legacy?.ValueType ?? "DWORD"),
+                ValueType     = Text("ValueType" + suffix, first?.ValueType ?? "DWORD"),
                 Recommended   = Text("RecommendedValue" + suffix),
                 Default       = Text("DefaultValue" + suffix),
             });
