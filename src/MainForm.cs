@@ -23,9 +23,9 @@ internal class MainForm : Form
     private readonly List<TopTab> _tabs = new();
     /// <summary>
     /// The order here is the order of the tabs, and Names pairs Places[i] with _tabs[i], so both
-    /// lists must keep the same order. Tag is the text key for the tab's label.
+    /// lists must keep the same order.
     /// </summary>
-    private static readonly (string Key, char Glyph, string Tag)[] Places =
+    private static readonly (string Key, char Glyph, string TextKey)[] Places =
     {
         ("home", '\uE80F', "Nav_Home"), ("explore", '\uECAA', "Nav_Explore"), ("settings", '\uE713',  "Main_Settings"), ("about", '\uE946', "Nav_About"),
     };
@@ -58,7 +58,7 @@ internal class MainForm : Form
         // The image is made here for the box, so it is disposed here when the box goes.
         markBox.Disposed += (_, _) => { markBox.Image?.Dispose(); };
         _host = new ViewHost(hostPanel);
-        foreach (var (key, glyph, tag) in Places)
+        foreach (var (key, glyph, _) in Places)
         {
             var tab = new TopTab
             {
@@ -329,7 +329,7 @@ internal class MainForm : Form
         importRecipeItem.Text = Loc.Get("Recipe_Import");
         emptyRecipeItem.Text = Loc.Get("Recipe_Empty");
         // Each tab's label comes from the Places entry at the same index.
-        for (var i = 0; i < _tabs.Count; i++) _tabs[i].Text = Loc.Get(Places[i].Tag);
+        for (var i = 0; i < _tabs.Count; i++) _tabs[i].Text = Loc.Get(Places[i].TextKey);
         workBar.AccessibleName = Loc.Get("Progress_Label");
     }
 
