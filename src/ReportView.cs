@@ -45,8 +45,7 @@ class ReportView : UserControl, ITranslated
             : item.Equals("explorer", StringComparison.OrdinalIgnoreCase) ? Loc.Get("Restart_Explorer")
             : item)));
         restartExplorerLink.Text = Loc.Get("Report_RestartExplorerNow");
-        bool restartExplorer = report.Restart.Any(item => item.Equals("explorer", StringComparison.OrdinalIgnoreCase));
-        restartExplorerLink.Visible = restartExplorer;
+        restartExplorerLink.Visible = report.Restart.Any(item => item.Equals("explorer", StringComparison.OrdinalIgnoreCase));
     }
 
     private void RestartExplorerClicked(object? sender, LinkLabelLinkClickedEventArgs e)
