@@ -880,7 +880,7 @@ internal class ResultView : UserControl, ITranslated, ISearchablePage
 
     // What a right-click acts on: the highlighted entry if there is one, otherwise everything
     // listed under the current category and search.
-    private List<object> Hot() => tree.SelectedNode is { } node ? [.. new[] { node.Tag! }] : Rows();
+    private List<object> Hot() => tree.SelectedNode is { } node ? [node.Tag!] : Rows();
 
     /// <summary>
     /// Apps in the scope are dropped; only findings can be applied or undone from here.
