@@ -27,7 +27,7 @@ internal class AppRemovalDialog : Form
 		Text = titleLabel.Text = Loc.Get("Apps_ConfirmTitle");
 		descriptionLabel.Text = Loc.Format("Apps_ConfirmText", apps.Count);
 		packageList.Items.Clear();
-		packageList.Items.AddRange(apps.Select(app => (object)app.Name).ToArray());
+		packageList.Items.AddRange(apps.Select(app => app.Name).ToArray());
 		packageList.AccessibleName = Loc.Get("Apps_ConfirmTitle");
 		cancelButton.Text = Loc.Get("Apps_Cancel");
 		removeButton.Text = Loc.Get("Apps_Uninstall");
