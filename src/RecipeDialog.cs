@@ -185,9 +185,9 @@ sealed class RecipeDialog : Form
         get
         {
             var name = RecipeName;
-            // After trimming, the name must be 1 to 100 characters long with no control
-            // characters, which matches nameBox.MaxLength.
-            return name.Length is > 0 and <= 100 && !name.Any(char.IsControl);
+            // After trimming, the name must be 1 to nameBox.MaxLength (100) characters long with no
+            // control characters.
+            return name.Length > 0 && name.Length <= nameBox.MaxLength && !name.Any(char.IsControl);
         }
     }
 
